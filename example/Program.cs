@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Intel.SSR.Services.PDU;
 
 namespace Intel.SSR.Services.PDU.Example
 {

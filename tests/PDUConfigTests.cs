@@ -11,12 +11,12 @@ namespace Intel.SSR.Services.PDU.Tests
     {
     }
 
-    [Collection("Environment")]
-    public class PDUConfigTests : IDisposable
+    // gives each test a temp folder for its mapping, and clears the PDU variables afterwards
+    public abstract class EnvironmentTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        public PDUConfigTests()
+        protected EnvironmentTests()
         {
             Directory.CreateDirectory(folder);
         }
@@ -30,14 +30,18 @@ namespace Intel.SSR.Services.PDU.Tests
         }
 
         // writes a mapping with a header, another host's row and, unless null, this host's row
-        internal static string WriteMapping(string folder, string fileName, string thisHostRow)
+        protected string WriteMapping(string fileName, string thisHostRow)
         {
             string path = Path.Combine(folder, fileName);
             File.WriteAllText(path, "Host,PDU IP,Outlets\nother-host,10.0.0.9,7\n"
                 + (thisHostRow == null ? "" : Dns.GetHostName() + "," + thisHostRow + "\n"));
             return path;
         }
+    }
 
+    [Collection("Environment")]
+    public class PDUConfigTests : EnvironmentTests
+    {
         private static PduConfigData ReadConfig()
         {
             return PDUConfigInterfaceControl.GetPduConfigInterface(PduConfigType.CSV).GetPduConfigData();
@@ -46,13 +50,13 @@ namespace Intel.SSR.Services.PDU.Tests
         [Fact]
         public void CsvConfigGivesThisHostsIpAndOutlets()
         {
-            WriteMapping(folder, "PDUMapping.csv", "10.1.2.3,3-5");
+            WriteMapping("PDUMapping.csv", "10.1.2.3,3-5");
             Environment.SetEnvironmentVariable("PDU_MAPPING_PATH", folder);
             PduConfigData config = ReadConfig();
             Assert.Equal("10.1.2.3", config.IP);
             Assert.Equal(new[] { 3, 4, 5 }, config.PortNumbers);
 
-            Environment.SetEnvironmentVariable("PDU_MAPPING_PATH", WriteMapping(folder, "lab.csv", "10.1.2.4,1;4;12"));
+            Environment.SetEnvironmentVariable("PDU_MAPPING_PATH", WriteMapping("lab.csv", "10.1.2.4,1;4;12"));
             config = ReadConfig();
             Assert.Equal("10.1.2.4", config.IP);
             Assert.Equal(new[] { 1, 4, 12 }, config.PortNumbers);
@@ -69,7 +73,7 @@ namespace Intel.SSR.Services.PDU.Tests
         [InlineData("PDUMapping.csv", "10.1.2.3,25", "25 port index provided")]
         public void CsvConfigErrorsThrow(string mappingFile, string thisHostRow, string message)
         {
-            WriteMapping(folder, "PDUMapping.csv", thisHostRow);
+            WriteMapping("PDUMapping.csv", thisHostRow);
             Environment.SetEnvironmentVariable("PDU_MAPPING_PATH", mappingFile == null ? null : Path.Combine(folder, mappingFile));
             Assert.Contains(message, Assert.ThrowsAny<Exception>(() => ReadConfig()).Message);
         }

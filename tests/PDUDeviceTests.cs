@@ -61,24 +61,12 @@ namespace Intel.SSR.Services.PDU.Tests
     }
 
     [Collection("Environment")]
-    public class PDUDeviceTests : IClassFixture<PduStandInFixture>, IDisposable
+    public class PDUDeviceTests : EnvironmentTests, IClassFixture<PduStandInFixture>
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public PDUDeviceTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
         [Fact]
         public void OutletsSwitchAndReadThroughThePdu()
         {
-            PDUConfigTests.WriteMapping(folder, "PDUMapping.csv", "127.0.0.1,3-4");
+            WriteMapping("PDUMapping.csv", "127.0.0.1,3-4");
             Environment.SetEnvironmentVariable("PDU_MAPPING_PATH", folder);
             Environment.SetEnvironmentVariable("PDU_USERNAME", PduStandInFixture.UserName);
             Environment.SetEnvironmentVariable("PDU_ENCRYPTED_PASS", PduStandInFixture.EncryptedPassword);
