@@ -64,6 +64,9 @@ namespace Intel.SSR.Services.PDU
                 }
                 // Connects on SSH port 22 with a 60 second timeout.
                 sshClient = new SshClient(ip, PORT, username, password);
+                // Set once the client exists, so that Close in the catch block below releases it
+                // when the rest of Open fails.
+                open = true;
                 sshClient.ConnectionInfo.Timeout = TimeSpan.FromMilliseconds(60000);
                 sshClient.Connect();
                 // Set the terminal to be 600x800 to prevent new line from being sent due to
@@ -76,7 +79,6 @@ namespace Intel.SSR.Services.PDU
                 {
                     throw new Exception("PDU connection failed.");
                 }
-                open = true;
 
             }
             catch (Exception e)
@@ -124,8 +126,7 @@ namespace Intel.SSR.Services.PDU
         //close pdu configuration
         public void Close()
         {
-            // Does nothing unless Open succeeded, so the Close call in Open's catch block releases
-            // nothing from a failed attempt.
+            // Does nothing unless Open has created a client since the last Close.
             if (!open)
             {
                 return;
@@ -149,8 +150,8 @@ namespace Intel.SSR.Services.PDU
 
             try
             {
-                // The client is disposed only while it is still connected.
-                if ((null != sshClient) && (sshClient.IsConnected))
+                // The client is disposed also when its connection has already dropped.
+                if (null != sshClient)
                 {
                     sshClient.Disconnect();
                     sshClient.Dispose();
@@ -189,9 +190,14 @@ namespace Intel.SSR.Services.PDU
 
                 // Write the desired command out
                 writer.WriteLine(cmd);
-                // Polls every 500 ms until the device sends data, with no limit.
+                // Polls every 500 ms until the device sends data, for at most the connection timeout.
+                DateTime deadline = DateTime.Now + sshClient.ConnectionInfo.Timeout;
                 while (shellStream.Length == 0)
                 {
+                    if (DateTime.Now > deadline)
+                    {
+                        throw new Exception("PDU did not answer: " + cmd);
+                    }
                     Thread.Sleep(500);
                 }
 
@@ -317,8 +323,13 @@ namespace Intel.SSR.Services.PDU
 
                 // Write the the new port status changing command
                 writer.WriteLine("power outlets " + portsNumbersStr + (powerOn ? " on /y" : " off /y"));
+                DateTime deadline = DateTime.Now + sshClient.ConnectionInfo.Timeout;
                 while (shellStream.Length == 0)
                 {
+                    if (DateTime.Now > deadline)
+                    {
+                        throw new Exception("PDU did not answer: power outlets " + portsNumbersStr);
+                    }
                     Thread.Sleep(500);
                 }
 
@@ -369,8 +380,13 @@ namespace Intel.SSR.Services.PDU
 
                 // Write the the new port status changing command
                 writer.WriteLine("power outlets " + portNumber + (powerOn ? " on /y" : " off /y"));
+                DateTime deadline = DateTime.Now + sshClient.ConnectionInfo.Timeout;
                 while (shellStream.Length == 0)
                 {
+                    if (DateTime.Now > deadline)
+                    {
+                        throw new Exception("PDU did not answer: power outlets " + portNumber);
+                    }
                     Thread.Sleep(500);
                 }
 

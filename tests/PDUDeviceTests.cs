@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Intel.SSR.Services.PDU.Tests
@@ -50,6 +51,12 @@ namespace Intel.SSR.Services.PDU.Tests
             }
         }
 
+        // pauses (STOP) or resumes (CONT) the stand-in, as a PDU that stops answering and comes back
+        public void Signal(string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + standIn.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             if (!standIn.HasExited)
@@ -63,6 +70,13 @@ namespace Intel.SSR.Services.PDU.Tests
     [Collection("Environment")]
     public class PDUDeviceTests : EnvironmentTests, IClassFixture<PduStandInFixture>
     {
+        private readonly PduStandInFixture standIn;
+
+        public PDUDeviceTests(PduStandInFixture standIn)
+        {
+            this.standIn = standIn;
+        }
+
         [Fact]
         public void OutletsSwitchAndReadThroughThePdu()
         {
@@ -107,6 +121,12 @@ namespace Intel.SSR.Services.PDU.Tests
             Assert.Throws<Exception>(() => device.SetPowersON(new List<int>() { 7, 25, 8 }));
             Assert.False(device.ReadPortState(7));
             Assert.False(device.ReadPortState(8));
+
+            // a command the PDU does not answer throws after the connection timeout instead of hanging
+            standIn.Signal("STOP");
+            Task unanswered = Task.Run(() => device.SetPowerON(5));
+            Assert.Throws<AggregateException>(() => unanswered.Wait(TimeSpan.FromSeconds(90)));
+            standIn.Signal("CONT");
             device.Close();
         }
     }
