@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -51,10 +52,16 @@ namespace Intel.SSR.Services.PDU.Tests
             }
         }
 
-        // pauses (STOP) or resumes (CONT) the stand-in, as a PDU that stops answering and comes back
+        // pauses (STOP) or resumes (CONT) the stand-in, as a PDU that stops answering and comes back;
+        // a stop lands a moment after kill returns, so STOP waits until every thread of it is stopped
         public void Signal(string signal)
         {
             Process.Start("kill", "-" + signal + " " + standIn.Id).WaitForExit();
+            while (signal == "STOP" && Directory.GetDirectories("/proc/" + standIn.Id + "/task")
+                .Any(thread => File.ReadAllText(Path.Combine(thread, "stat")).Split(' ')[2] != "T"))
+            {
+                Thread.Sleep(10);
+            }
         }
 
         public void Dispose()
