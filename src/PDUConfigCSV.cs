@@ -11,7 +11,7 @@ namespace Intel.SSR.Services.PDU
         #region Class data
 
         private const string PDU_DETAILS_COMMAND = "show pdu details";
-        private const string PDU_OUTLEST_STATUS = "show outlets";
+        private const string PDU_OUTLETS_STATUS = "show outlets";
         // System Variable to the .CSV file.
         private const String PDU_MAPPING_PATH_VAR = "PDU_MAPPING_PATH";
         private const String pduInfoFileName = @"PDUMapping.csv";

@@ -10,7 +10,7 @@ namespace Intel.SSR.Services.PDU
         #region Class data
 
         private const string PDU_DETAILS_COMMAND = "show pdu details";
-        private const string PDU_OUTLEST_STATUS = "show outlets";
+        private const string PDU_OUTLETS_STATUS = "show outlets";
         private const string usbStickName = "TMTBOARDINF";
         private const string pduInfoFileName = "BoardInfo.xml";
         
