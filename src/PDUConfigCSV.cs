@@ -208,7 +208,7 @@ namespace Intel.SSR.Services.PDU
                 }
                 
                 Console.WriteLine("PDUMapping.csvFile path is :" + pathToCsvFile);
-                CheckPathAndFielIsValid(pathToCsvFile);
+                CheckPathAndFileIsValid(pathToCsvFile);
 
                 return pathToCsvFile;
             }
@@ -226,7 +226,7 @@ namespace Intel.SSR.Services.PDU
         /// Existence is checked before the extension, so a missing file is reported even when its
         /// name is not a .csv.
         /// </summary>
-        private void CheckPathAndFielIsValid(String pathToCsvFile)
+        private void CheckPathAndFileIsValid(String pathToCsvFile)
         {
             // Ok path is valid, check if file exists
             if (!File.Exists(pathToCsvFile))
