@@ -58,7 +58,7 @@ namespace Intel.SSR.Services.PDU.Tests
         {
             Process.Start("kill", "-" + signal + " " + standIn.Id).WaitForExit();
             while (signal == "STOP" && Directory.GetDirectories("/proc/" + standIn.Id + "/task")
-                .Any(thread => File.ReadAllText(Path.Combine(thread, "stat")).Split(' ')[2] != "T"))
+                .Any(thread => File.ReadAllText(Path.Combine(thread, "stat")).Split(')').Last().Trim()[0] != 'T'))
             {
                 Thread.Sleep(10);
             }
